@@ -29,7 +29,7 @@ public static class ZDOVars
 
 public class ZNetView : MonoBehaviour
 {
-    public bool m_remote; // owned by another client
+    public bool m_remote; // owned elsewhere
     private readonly ZDO m_zdo = new();
     public bool IsValid() => m_zdo != null;
     public bool IsOwner() => !m_remote;
@@ -249,7 +249,7 @@ public class ObjectDB : MonoBehaviour
 // The host's part, not the game's API: the player and the Karve that the game's prefabs would give.
 public static class Spawn
 {
-    // Its deck is a box whose top stands .5 above the ship's position.
+    // Its deck's top stands .5 above its position.
     public static Ship Karve(Vector3 position)
     {
         var hull = new GameObject("Karve");
