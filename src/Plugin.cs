@@ -61,16 +61,16 @@ public sealed class Plugin : BaseUnityPlugin
             AssetUtils.LoadImage(texture, memory.ToArray());
             icon = Sprite.Create(texture,
                 new Rect(0, 0, texture.width, texture.height), new Vector2(.5f, .5f));
-    	}
-    	
+        }
+
         Sailing = SkillManager.Instance.AddSkill(new SkillConfig
-    	{
-        	Identifier = "selbedor.sailingprogression.sailing",
-        	Name = "Sailing",
-        	Description = "Sailing speed and endurance",
-        	IncreaseStep = 1f,
-        	Icon = icon
-    	});
+        {
+            Identifier = "selbedor.sailingprogression.sailing",
+            Name = "Sailing",
+            Description = "Sailing speed and endurance",
+            IncreaseStep = 1f,
+            Icon = icon
+        });
         harmony = new Harmony(Id);
         harmony.PatchAll(typeof(Plugin).Assembly);
         Logger.LogInfo("Sailing Progression 0.1.12 loaded.");
